@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Threading;
 using DisplayBoard.Communication;
-using YG.Logging;
+using BRARETEC.Logging;
 using DisplayBoardServer.Pages;
 using DisplayBoard.Core;
 using DisplayBoardServer.Render.LayoutCache;

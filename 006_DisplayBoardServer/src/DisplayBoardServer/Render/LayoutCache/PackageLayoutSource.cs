@@ -42,7 +42,7 @@ namespace DisplayBoardServer.Render.LayoutCache {
 			try {
 				using (var source = new FileStream(this.packageFilePath, FileMode.Open,
 					FileAccess.Read, FileShare.Read)) {
-					log?.DoLog(LogLevel.INF, "Package phase hash: " + this.packageFilePath);
+					log?.DoLog(LogLevel.Info, "Package phase hash: " + this.packageFilePath);
 					// The cache is keyed by this hash of the whole file, so two packages with
 					// identical bytes share cached layouts, and any change in content gives a new
 					// SourceId.
@@ -56,7 +56,7 @@ namespace DisplayBoardServer.Render.LayoutCache {
 					// delete it on any failure, including a bad signature.
 					WorkDirectory = CreateRuntimeDirectory();
 					using (var archive = new ZipArchive(source, ZipArchiveMode.Read)) {
-						log?.DoLog(LogLevel.INF, "Package phase definition (" +
+						log?.DoLog(LogLevel.Info, "Package phase definition (" +
 							stopwatch.ElapsedMilliseconds + " ms): " + this.packageFilePath);
 						var definitionLoad = LoadDefinition(archive);
 						Definition = definitionLoad.Definition;
@@ -76,16 +76,16 @@ namespace DisplayBoardServer.Render.LayoutCache {
 							.Where(group => group.Count() == 1)
 							.ToDictionary(group => group.Key, group => group.First().Key,
 								StringComparer.OrdinalIgnoreCase);
-						log?.DoLog(LogLevel.INF, "Package phase layouts (" +
+						log?.DoLog(LogLevel.Info, "Package phase layouts (" +
 							stopwatch.ElapsedMilliseconds + " ms): " + this.packageFilePath);
 						layoutContents = LoadLayouts(archive);
-						log?.DoLog(LogLevel.INF, "Package phase assets (" +
+						log?.DoLog(LogLevel.Info, "Package phase assets (" +
 							stopwatch.ElapsedMilliseconds + " ms): " + this.packageFilePath);
 						ExtractAssets(archive);
 					}
 				}
 
-				log?.DoLog(LogLevel.INF, "Package preparation completed in " +
+				log?.DoLog(LogLevel.Info, "Package preparation completed in " +
 					stopwatch.ElapsedMilliseconds + " ms: " + this.packageFilePath);
 			} catch {
 				DeleteRuntimeDirectory();

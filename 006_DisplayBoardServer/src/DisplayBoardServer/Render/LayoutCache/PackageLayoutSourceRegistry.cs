@@ -59,7 +59,7 @@ internal static class PackageLayoutSourceRegistry
     internal sealed class PackageEntry
     {
         public readonly string Path;
-        private readonly YG.Logging.LogFile? log;
+        private readonly BRARETEC.Logging.LogFile? log;
         public PackageVersion Current = null!;
         public int Users;
         /// <summary>
@@ -76,7 +76,7 @@ internal static class PackageLayoutSourceRegistry
         /// </summary>
         private long revision;
 
-        public PackageEntry(string path, YG.Logging.LogFile? log)
+        public PackageEntry(string path, BRARETEC.Logging.LogFile? log)
         {
             Path = path;
             this.log = log;
@@ -112,7 +112,7 @@ internal static class PackageLayoutSourceRegistry
 
         private PackageLayoutSource Prepare()
         {
-            log?.DoLog(YG.Logging.LogLevel.Info, $"Package preparation started: {Path}");
+            log?.DoLog(BRARETEC.Logging.LogLevel.Info, $"Package preparation started: {Path}");
             try
             {
                 // Retries IOException up to 19 times with 150 ms pauses, about 2.85 s in all,
@@ -125,7 +125,7 @@ internal static class PackageLayoutSourceRegistry
             }
             catch (Exception ex)
             {
-                log?.DoLog(YG.Logging.LogLevel.Error,
+                log?.DoLog(BRARETEC.Logging.LogLevel.Error,
                     $"Package preparation failed: {Path} ({ex.Message})");
                 throw;
             }
@@ -201,7 +201,7 @@ internal static class PackageLayoutSourceRegistry
             }
             catch (Exception ex)
             {
-                log?.DoLog(YG.Logging.LogLevel.Error,
+                log?.DoLog(BRARETEC.Logging.LogLevel.Error,
                     $"Package reload failed; retaining previous source: {Path} ({ex.Message})");
             }
             finally
@@ -238,7 +238,7 @@ internal static class PackageLayoutSourceRegistry
 
     public static event EventHandler<PackageLayoutSourceChangedEventArgs>? PackageChanged;
 
-    public static async Task<Lease> AcquireAsync(string packageFilePath, YG.Logging.LogFile? log)
+    public static async Task<Lease> AcquireAsync(string packageFilePath, BRARETEC.Logging.LogFile? log)
     {
         string path = Path.GetFullPath(packageFilePath);
         PackageEntry entry;

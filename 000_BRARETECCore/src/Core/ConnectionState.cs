@@ -1,0 +1,8 @@
+namespace BRARETEC.Core
+{
+    public enum ConnectionState
+    {
+        Disconnected,
+        Connected
+    }
+}
