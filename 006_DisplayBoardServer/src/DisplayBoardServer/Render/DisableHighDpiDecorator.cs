@@ -1,4 +1,4 @@
-using YG.Core.Types;
+using DisplayBoardServer;
 using System.Windows;
 using System.Windows.Controls;
 
