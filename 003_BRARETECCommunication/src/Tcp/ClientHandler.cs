@@ -10,9 +10,7 @@ namespace BRARETEC.Communication.Tcp
     /// </summary>
     public class ClientHandler
     {
-        private readonly SynchronizationContext _sync;
-        private readonly System.Net.Sockets.TcpClient _client;
-        private FrameConnection _connection;
+        private readonly FrameConnection _connection;
 
         public event ClientHandlerObjectReceivedDelegateTcp ObjectReceived;
         public event ClientHandlerBytesReceivedDelegateTcp BytesReceived;
@@ -20,10 +18,19 @@ namespace BRARETEC.Communication.Tcp
 
         internal ClientHandler(SynchronizationContext sync, System.Net.Sockets.TcpClient client)
         {
-            _sync = sync;
-            _client = client;
             var remote = (IPEndPoint) client.Client.RemoteEndPoint;
             NetEndPoint = new NetEndPoint(remote.Address.ToString(), remote.Port);
+            _connection = new FrameConnection(client, sync,
+                (bytes, o) =>
+                {
+                    BytesReceived?.Invoke(this, bytes);
+                    ObjectReceived?.Invoke(this, o);
+                },
+                error =>
+                {
+                    Error = error;
+                    ConnectionChanged?.Invoke(this, ConnectionState.Disconnected);
+                });
         }
 
         public NetEndPoint NetEndPoint { get; private set; }
@@ -38,17 +45,7 @@ namespace BRARETEC.Communication.Tcp
         /// </summary>
         internal void Start()
         {
-            _connection = new FrameConnection(_client, _sync,
-                (bytes, o) =>
-                {
-                    BytesReceived?.Invoke(this, bytes);
-                    ObjectReceived?.Invoke(this, o);
-                },
-                error =>
-                {
-                    Error = error;
-                    ConnectionChanged?.Invoke(this, ConnectionState.Disconnected);
-                });
+            _connection.Start();
         }
 
         public void Send(object o)

@@ -27,6 +27,13 @@ namespace BRARETEC.Communication.Tcp
             _sync = sync;
             _received = received;
             _closed = closed;
+        }
+
+        /// <summary>
+        /// Starts receiving; the owner subscribes to its events before.
+        /// </summary>
+        public void Start()
+        {
             new Thread(Receive) { IsBackground = true }.Start();
         }
 

@@ -24,7 +24,6 @@ namespace BRARETEC.Communication.Tcp
         {
             var client = new System.Net.Sockets.TcpClient();
             client.Connect(host, port);
-            FrameConnection.Post(_sync, () => ConnectionChanged?.Invoke(this, ConnectionState.Connected));
             _connection = new FrameConnection(client, _sync,
                 (bytes, o) =>
                 {
@@ -32,6 +31,8 @@ namespace BRARETEC.Communication.Tcp
                     ObjectReceived?.Invoke(this, o);
                 },
                 error => ConnectionChanged?.Invoke(this, ConnectionState.Disconnected));
+            FrameConnection.Post(_sync, () => ConnectionChanged?.Invoke(this, ConnectionState.Connected));
+            _connection.Start();
         }
 
         public void Disconnect()
