@@ -27,7 +27,8 @@ namespace DisplayBoard.Tests
         [Fact]
         public void LogFileWritesEntriesAndRaisesLog()
         {
-            var log = new LogFile(TempFile("app.log"));
+            var path = TempFile("app.log");
+            var log = new LogFile(path);
             string raised = null;
             log.Log += (t, l, i) => raised = l + " " + i;
             log.DoLog(LogLevel.Warning, "disk full");
@@ -37,7 +38,7 @@ namespace DisplayBoard.Tests
             log.RemoveLogSource(source);
             source.Raise(LogLevel.Info, "not logged");
 
-            var lines = File.ReadAllLines(log.FilePath);
+            var lines = File.ReadAllLines(path);
             Assert.Equal(2, lines.Length);
             Assert.EndsWith("\tWarning\tdisk full", lines[0]);
             Assert.EndsWith("\tError\tfrom source", lines[1]);

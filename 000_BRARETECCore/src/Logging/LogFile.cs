@@ -13,14 +13,13 @@ namespace BRARETEC.Logging
     {
         private readonly object _lock = new object();
         private readonly SynchronizationContext _sync;
-
-        public string FilePath { get; private set; }
+        private readonly string _filePath;
 
         public event LogDelegate Log;
 
         public LogFile(string filePath, SynchronizationContext sync = null)
         {
-            FilePath = filePath;
+            _filePath = filePath;
             _sync = sync;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
         }
@@ -39,7 +38,7 @@ namespace BRARETEC.Logging
         {
             lock (_lock)
             {
-                File.AppendAllText(FilePath, timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + level + "\t" + message + Environment.NewLine);
+                File.AppendAllText(_filePath, timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + level + "\t" + message + Environment.NewLine);
             }
 
             if (_sync != null)

@@ -16,6 +16,7 @@ namespace BRARETEC.Communication.Tcp
     {
         private readonly SynchronizationContext _sync;
         private readonly List<ClientHandler> _clients = new List<ClientHandler>();
+        private readonly TcpServerSettings _settings;
         private TcpListener _listener;
 
         public event ClientHandlerObjectReceivedDelegateTcp ObjectReceived;
@@ -28,27 +29,25 @@ namespace BRARETEC.Communication.Tcp
         public TcpServer(SynchronizationContext sync, TcpServerSettings settings)
         {
             _sync = sync;
-            Settings = settings;
+            _settings = settings;
         }
-
-        public TcpServerSettings Settings { get; private set; }
 
         public void Start()
         {
-            var address = string.IsNullOrWhiteSpace(Settings.Address) ? IPAddress.Any : IPAddress.Parse(Settings.Address);
+            var address = string.IsNullOrWhiteSpace(_settings.Address) ? IPAddress.Any : IPAddress.Parse(_settings.Address);
             try
             {
-                _listener = new TcpListener(address, Settings.Port);
+                _listener = new TcpListener(address, _settings.Port);
                 _listener.Start();
             }
             catch (SocketException ex)
             {
-                DoLog(LogLevel.Error, "Server could not start on " + address + ":" + Settings.Port + ": " + ex.Message);
+                DoLog(LogLevel.Error, "Server could not start on " + address + ":" + _settings.Port + ": " + ex.Message);
                 return;
             }
             new Thread(Accept) { IsBackground = true }.Start(_listener);
             FrameConnection.Post(_sync, () => StateChanged?.Invoke(this, ServerState.Started));
-            DoLog(LogLevel.Info, "Server started on " + address + ":" + Settings.Port);
+            DoLog(LogLevel.Info, "Server started on " + address + ":" + _settings.Port);
         }
 
         public void Stop()

@@ -38,7 +38,7 @@ namespace DisplayBoardServer
         /// <summary>
         /// LocalApplicationData/Dradetra/DisplayBoard, beside the layout package runtime folder.
         /// </summary>
-        public static string DataDirectory => Path.Combine(
+        private static string DataDirectory => Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Dradetra", "DisplayBoard");
 
         protected override void OnStartup(StartupEventArgs e)
