@@ -16,14 +16,14 @@ using DisplayBoardServer.Render.LayoutCache;
 namespace DisplayBoardServer
 {
     /// <summary>
-    /// One channel: its window, its layout source and the layouts loaded from it by name.
+    /// One channel: its window, its layout source and the layouts loaded from it by name, each
+    /// with its file name as Tag, so that they can be loaded again from a new package.
     /// </summary>
     public class ChannelController
     {
         private static readonly UniversalValueConverter Converter = new UniversalValueConverter();
         private readonly App app = (App) Application.Current;
         private readonly Dictionary<string, BaseContentControl> layouts = new Dictionary<string, BaseContentControl>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, string> layoutFiles = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly RenderWindow window;
         private PackageLayoutSourceRegistry.Lease lease;
         private DispatcherTimer playlistTimer;
@@ -62,8 +62,8 @@ namespace DisplayBoardServer
                 lease?.Dispose();
                 lease = newLease;
                 Source = newLease.Source;
-                foreach (var layout in layoutFiles.ToList())
-                    LoadLayout(layout.Value, layout.Key, false);
+                foreach (var layout in layouts.ToList())
+                    LoadLayout((string) layout.Value.Tag, layout.Key, false);
             }
             catch (Exception ex)
             {
@@ -95,12 +95,11 @@ namespace DisplayBoardServer
 
                 // The base URI lets a layout's relative paths find the folder or the unpacked package.
                 var context = new ParserContext { BaseUri = new Uri(Source.WorkDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar) };
-                var control = new BaseContentControl { Content = XamlReader.Parse(Source.LoadLayout(layoutKey).XamlText, context) };
+                var control = new BaseContentControl { Tag = fileName, Content = XamlReader.Parse(Source.LoadLayout(layoutKey).XamlText, context) };
 
                 layouts.TryGetValue(name, out var old);
                 var index = old == null ? -1 : window.LayoutGrid.Children.IndexOf(old);
                 layouts[name] = control;
-                layoutFiles[name] = fileName;
                 if (index >= 0)
                 {
                     window.LayoutGrid.Children.RemoveAt(index);
@@ -142,14 +141,12 @@ namespace DisplayBoardServer
             StopPlaylist();
             HideLayout(name);
             layouts.Remove(name ?? "");
-            layoutFiles.Remove(name ?? "");
         }
 
         public void UnloadAllLayouts()
         {
             Clear();
             layouts.Clear();
-            layoutFiles.Clear();
         }
 
         /// <summary>
