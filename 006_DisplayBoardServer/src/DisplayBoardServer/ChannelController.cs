@@ -140,13 +140,16 @@ namespace DisplayBoardServer
         {
             StopPlaylist();
             HideLayout(name);
-            layouts.Remove(name ?? "");
+            // The source forgets the file too, so loading it again reads what is on disk now.
+            if (layouts.TryGetValue(name ?? "", out var control) && layouts.Remove(name))
+                Source.InvalidateLayout((string) control.Tag);
         }
 
         public void UnloadAllLayouts()
         {
             Clear();
             layouts.Clear();
+            Source?.InvalidateAll();
         }
 
         /// <summary>
