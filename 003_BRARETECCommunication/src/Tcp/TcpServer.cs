@@ -47,7 +47,6 @@ namespace BRARETEC.Communication.Tcp
             }
             new Thread(Accept) { IsBackground = true }.Start(_listener);
             FrameConnection.Post(_sync, () => StateChanged?.Invoke(this, ServerState.Started));
-            DoLog(LogLevel.Info, "Server started on " + address + ":" + _settings.Port);
         }
 
         public void Stop()

@@ -19,7 +19,7 @@ using DisplayBoardServer.Render.LayoutPackages;
 
 namespace DisplayBoardServer
 {
-    public partial class App : Application, ILicenseCheck, ILicenseModuleCheck
+    public partial class App : Application, ILicenseModuleCheck
     {
         private readonly LicenseCheck license = new LicenseCheck();
 
@@ -95,11 +95,6 @@ namespace DisplayBoardServer
         public List<ChannelController> GetAllChannelController(int channel)
         {
             return Channels.Where(c => c.Settings.ChannelID == channel).ToList();
-        }
-
-        public LicenseState CheckLicense()
-        {
-            return license.CheckLicense();
         }
 
         public bool IsModuleLicensed(string module)
