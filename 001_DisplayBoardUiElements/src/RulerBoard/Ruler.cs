@@ -364,7 +364,8 @@ namespace DisplayBoard.UiElements.RulerBoard
           var baseMarker = new Rectangle
           {
             Fill = (SolidColorBrush) new BrushConverter().ConvertFrom("#FFFFC000"),
-            Width = resDist - Minimum,
+            // A result before the visible range gives an empty bar, not a negative width.
+            Width = Math.Max(0, resDist - Minimum),
             Height = 500
           };
           SetCanvasPositionStartEdge(baseMarker);
