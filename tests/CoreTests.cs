@@ -67,6 +67,10 @@ namespace DisplayBoard.Tests
             Assert.Equal(3, loaded.Count);
             Assert.Equal(path, loaded.FilePath);
 
+            Assert.ThrowsAny<IOException>(() => loaded.Save(Path.Combine(path, "settings.xml")));
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.ThrowsAny<IOException>(() => XmlSettings.Load<TestSettings>(path));
+
             File.WriteAllText(path, "<not xml");
             Assert.Equal("initialised", XmlSettings.Load<TestSettings>(path).Name);
         }

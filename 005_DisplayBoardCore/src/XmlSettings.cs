@@ -37,17 +37,11 @@ namespace DisplayBoard.Core
             }
             else
             {
-                try
+                // Opened for reading only; a file that cannot be opened throws to the caller, so
+                // the real settings are never silently replaced by defaults.
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
-                    using (var fs = new FileStream(path, FileMode.Open))
-                    {
-                        ret = (T) DeserializeDataXML(fs, typeof(T));
-                    }
-                }
-                catch (Exception)
-                {
-                    // A file that cannot be opened also yields defaults without Init.
-                    ret = (T) Activator.CreateInstance(typeof(T));
+                    ret = (T) DeserializeDataXML(fs, typeof(T));
                 }
             }
 
@@ -70,20 +64,14 @@ namespace DisplayBoard.Core
 
         public virtual void Save(string path, bool saveFilePath = true)
         {
-            try
-            {
-                // FileMode.Create truncates first, so a failed serialization can leave an empty or
-                // partial file; errors are swallowed.
-                using (var fs = new FileStream(path, FileMode.Create))
-                {
-                    SerializeDataXML(fs, this, GetType());
-                }
-            }
-            catch (Exception)
-            {
-            }
+            // Serialized into memory first, so a failed serialization leaves the file as it was;
+            // every failure throws to the caller.
+            var buffer = new MemoryStream();
+            if (!SerializeDataXML(buffer, this, GetType()))
+                throw new InvalidOperationException("The settings could not be serialized: " + path);
+            File.WriteAllBytes(path, buffer.ToArray());
 
-            // FilePath is updated even when writing failed.
+            // FilePath is updated only once the file is written.
             if (saveFilePath)
                 FilePath = path;
         }
