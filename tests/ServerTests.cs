@@ -28,6 +28,8 @@ namespace DisplayBoard.Tests
             var text = source.LoadLayout(key).XamlText;
             Assert.StartsWith("<Grid  xmlns:x=", text);
             Assert.DoesNotContain("x:Class", text);
+            File.WriteAllText(Path.Combine(dir, "Single.xaml"), "<Grid x:Class='Boards.Single' Tag=\"a\" />");
+            Assert.Equal("<Grid  Tag=\"a\" />", source.LoadLayout("Single").XamlText.Trim());
 
             File.WriteAllText(file, "<Canvas />");
             Assert.StartsWith("<Grid", source.LoadLayout("Main").XamlText);

@@ -113,7 +113,7 @@ namespace DisplayBoardServer.Render.LayoutCache
 
         /// <summary>
         /// Removes the x:Class="..." attribute on each line so the XAML can be loaded without its
-        /// code-behind class; the 9 skips past `x:Class="` to find the closing quote.
+        /// code-behind class; the 9 skips past `x:Class="` or `x:Class='` to find the closing quote.
         /// </summary>
         private static string ReadXamlText(string xamlFilename)
         {
@@ -126,7 +126,7 @@ namespace DisplayBoardServer.Render.LayoutCache
 
                 if (xClassPosition >= 0)
                 {
-                    var xClassEndPosition = line.IndexOf("\"", xClassPosition + 9, StringComparison.Ordinal);
+                    var xClassEndPosition = line.IndexOf(line[xClassPosition + 8], xClassPosition + 9);
                     var xClassText = line.Substring(xClassPosition, xClassEndPosition - xClassPosition + 1);
                     filteredLine = line.Replace(xClassText, "");
                 }

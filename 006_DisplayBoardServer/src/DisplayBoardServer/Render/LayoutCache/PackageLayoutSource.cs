@@ -14,7 +14,7 @@ using BRARETEC.Logging;
 
 namespace DisplayBoardServer.Render.LayoutCache {
 	internal sealed class PackageLayoutSource : ILayoutSource {
-		private static readonly Regex XClassAttribute = new Regex("x:Class=\".*?\"",
+		private static readonly Regex XClassAttribute = new Regex("x:Class=([\"']).*?\\1",
 			RegexOptions.Compiled);
 
 		private const string PackagePublicKeyXml =
@@ -123,7 +123,9 @@ namespace DisplayBoardServer.Render.LayoutCache {
 			}
 
 			string resolved;
+			// A declared Name is stored as it is, so "Main" also finds a layout named "Main".
 			return layoutNames.TryGetValue(Path.GetFileName(normalized), out resolved)
+				|| layoutNames.TryGetValue(layoutName, out resolved)
 				? resolved
 				: normalized;
 		}
@@ -323,8 +325,8 @@ namespace DisplayBoardServer.Render.LayoutCache {
 		private static string RemoveXClass(string xaml) {
 			if (string.IsNullOrWhiteSpace(xaml))
 				return xaml;
-			// The non-greedy match stops at the first closing quote, so each x:Class="..."
-			// attribute is removed on its own.
+			// The non-greedy match stops at the first quote that matches the opening one, so each
+			// x:Class="..." or x:Class='...' attribute is removed on its own.
 			return XClassAttribute.Replace(xaml, string.Empty);
 		}
 
