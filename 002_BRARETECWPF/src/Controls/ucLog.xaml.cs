@@ -237,7 +237,7 @@ namespace BRARETEC.WPF.Controls
             }
         }
         /// <summary>
-        /// A Reset usually carries no old items, so sources in a cleared collection stay attached.
+        /// A Reset, as from Clear, carries no old items, so every source is then detached.
         /// </summary>
         private void OnWorkCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -252,6 +252,9 @@ namespace BRARETEC.WPF.Controls
                 {
                     this.RemoveLogSource(item);
                 }
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                foreach (var item in _logsources.ToArray())
+                    this.RemoveLogSource(item);
 
         }
 

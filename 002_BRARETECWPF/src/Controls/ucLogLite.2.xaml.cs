@@ -164,7 +164,8 @@ namespace BRARETEC.WPF.Controls
 
     private void OnWorkCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
-      // New items are added before old ones are removed. A Replace event does both.
+      // New items are added before old ones are removed. A Replace event does both. A Reset, as
+      // from Clear, carries no old items, so every source is then detached.
       if (e.NewItems != null)
       {
         foreach (ILogSource item in e.NewItems)
@@ -176,6 +177,14 @@ namespace BRARETEC.WPF.Controls
       if (e.OldItems != null)
       {
         foreach (ILogSource item in e.OldItems)
+        {
+          this.RemoveLogSource(item);
+        }
+      }
+
+      if (e.Action == NotifyCollectionChangedAction.Reset)
+      {
+        foreach (ILogSource item in _logsources.ToArray())
         {
           this.RemoveLogSource(item);
         }

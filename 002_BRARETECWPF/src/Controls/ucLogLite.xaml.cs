@@ -223,8 +223,7 @@ namespace BRARETEC.WPF.Controls
             }
         }
         /// <summary>
-        /// A Reset usually carries no old items, so clearing the source collection leaves those
-        /// sources still attached.
+        /// A Reset, as from Clear, carries no old items, so every source is then detached.
         /// </summary>
         private void OnWorkCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -239,6 +238,9 @@ namespace BRARETEC.WPF.Controls
                 {
                     this.RemoveLogSource(item);
                 }
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                foreach (var item in _logsources.ToArray())
+                    this.RemoveLogSource(item);
 
         }
 

@@ -282,7 +282,8 @@ namespace BRARETEC.WPF.Controls
         }
         /// <summary>
         /// Replace events carry both new and old items, so sources are added before the removed
-        /// ones are detached.
+        /// ones are detached. A Reset, as from Clear, carries no old items, so every source is then
+        /// detached.
         /// </summary>
         private void OnWorkCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -297,6 +298,9 @@ namespace BRARETEC.WPF.Controls
                 {
                     this.RemoveLogSource(item);
                 }
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                foreach (var item in _logsources.ToArray())
+                    this.RemoveLogSource(item);
 
         }
 

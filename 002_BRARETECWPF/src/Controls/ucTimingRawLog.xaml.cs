@@ -278,8 +278,8 @@ namespace BRARETEC.WPF.Controls
             }
         }
         /// <summary>
-        /// Replace events carry both new and old items, so both branches can run; a Reset normally
-        /// carries neither, and sources are then not detached.
+        /// Replace events carry both new and old items, so both branches can run; a Reset, as from
+        /// Clear, carries neither, so every source is then detached.
         /// </summary>
         private void OnWorkCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -294,6 +294,9 @@ namespace BRARETEC.WPF.Controls
                 {
                     this.RemoveLogSource(item);
                 }
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                foreach (var item in _logsources.ToArray())
+                    this.RemoveLogSource(item);
 
         }
 
