@@ -72,7 +72,7 @@ namespace DisplayBoard.Core
             var pathOrUri = (string) value;
             try
             {
-                //create a source for image binding (an absolute URI as it is, else the full path to the image file)
+                //create a source for image binding (an absolute URI, else the full path to the image file)
                 if (!Uri.TryCreate(pathOrUri, UriKind.Absolute, out var absolute))
                     absolute = new Uri(Path.Combine(Environment.CurrentDirectory, pathOrUri));
                 return new BitmapImage(absolute);

@@ -141,7 +141,7 @@ namespace DisplayBoardServer
             StopPlaylist();
             HideLayout(name);
             // The source forgets the file too, so loading it again reads what is on disk now.
-            if (layouts.TryGetValue(name ?? "", out var control) && layouts.Remove(name))
+            if (layouts.TryGetValue(name ?? "", out var control) && layouts.Remove(name ?? ""))
                 Source.InvalidateLayout((string) control.Tag);
         }
 
