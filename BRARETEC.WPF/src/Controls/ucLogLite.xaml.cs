@@ -22,7 +22,7 @@ namespace BRARETEC.WPF.Controls
     /// the new one. Sources added or removed later are followed through CollectionChanged.
     /// </summary>
     public static readonly DependencyProperty LogSourcesProperty = DependencyProperty.Register("LogSources", typeof(ObservableList<ILogSource>), typeof(ucLogLite),
-                                                                                                  new FrameworkPropertyMetadata((ObservableList<ILogSource>)null, new PropertyChangedCallback(OnWorkItemsChanged)));
+                                                                                                  new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnWorkItemsChanged)));
 
     /// <summary>
     /// One row in lbLog. Ex is null for plain source messages and set only for exceptions.
@@ -110,7 +110,7 @@ namespace BRARETEC.WPF.Controls
         lbLog.Items.Clear();
       }
 
-      ListViewItemData da = new ListViewItemData
+      ListViewItemData logItem = new ListViewItemData
       {
         Time = timestamp,
         Level = level,
@@ -119,7 +119,7 @@ namespace BRARETEC.WPF.Controls
       };
 
       // Inserting at index 0 keeps the newest entry on top.
-      lbLog.Items.Insert(0, da);
+      lbLog.Items.Insert(0, logItem);
     }
 
 

@@ -24,7 +24,7 @@ namespace BRARETEC.WPF.Controls
 
     public object PropertyGridObject
     {
-      get { return (object)GetValue(PropertyGridObjectProperty); }
+      get { return GetValue(PropertyGridObjectProperty); }
       set { SetValue(PropertyGridObjectProperty, value); }
     }
 
@@ -47,7 +47,7 @@ namespace BRARETEC.WPF.Controls
 
     static void OnPropertyGridObjectPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
     {
-      ((ucSettings)source).PropertyGrid.SelectedObject = (Object)e.NewValue;
+      ((ucSettings)source).PropertyGrid.SelectedObject = e.NewValue;
     }
 
     public object SelectedObject
@@ -59,7 +59,6 @@ namespace BRARETEC.WPF.Controls
     private static void OnSourceItemChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       var ctrl = sender as ucSettings;
-      var oldValue = e.OldValue;
       var newValue = e.NewValue;
 
       if (newValue != null)

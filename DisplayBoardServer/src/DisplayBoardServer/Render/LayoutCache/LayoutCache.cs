@@ -30,16 +30,14 @@ namespace DisplayBoardServer.Render.LayoutCache
             }
             catch
             {
-                Lazy<CachedLayout> removedLayout;
-                layouts.TryRemove(cacheKey, out removedLayout);
+                layouts.TryRemove(cacheKey, out _);
                 throw;
             }
         }
 
         public void Invalidate(string sourceId, string layoutKey)
         {
-            Lazy<CachedLayout> removedLayout;
-            layouts.TryRemove(CreateCacheKey(sourceId, layoutKey), out removedLayout);
+            layouts.TryRemove(CreateCacheKey(sourceId, layoutKey), out _);
         }
 
         /// <summary>
@@ -52,8 +50,7 @@ namespace DisplayBoardServer.Render.LayoutCache
             {
                 if (layoutKey.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
                 {
-                    Lazy<CachedLayout> removedLayout;
-                    layouts.TryRemove(layoutKey, out removedLayout);
+                    layouts.TryRemove(layoutKey, out _);
                 }
             }
         }
