@@ -28,11 +28,11 @@ namespace DisplayBoard.Core
         {
             // Tries each listed language's exact culture first, so only "de-DE" or "en-US" match
             // here; any other culture falls through to the prefix check.
-            foreach (var layout in (UiLanguage[]) Enum.GetValues(typeof(UiLanguage)))
+            foreach (var language in (UiLanguage[]) Enum.GetValues(typeof(UiLanguage)))
             {
-                if (Equals(layout.ToCultureInfo(), ci))
+                if (Equals(language.ToCultureInfo(), ci))
                 {
-                    return layout;
+                    return language;
                 }
             }
 

@@ -184,7 +184,7 @@ namespace BRARETEC.WPF.Controls
         }
 
         /// <summary>
-        /// Handle error-event of the YGExceptionHandler
+        /// Handle error-event of the BRARETEC ExceptionHandler
         /// </summary>
         /// <param name="obj"></param>
         private void ExceptionHandler_Exceptions(ExceptionWrapper obj)

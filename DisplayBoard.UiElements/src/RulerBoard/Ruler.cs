@@ -422,43 +422,43 @@ namespace DisplayBoard.UiElements.RulerBoard
         {
           if (DistanceToBeat > 0)
           {
-            var rectMar = new Rectangle
+            var beatMarker = new Rectangle
             {
               Width = 10,
               Height = 500,
               Fill = new SolidColorBrush(Colors.YellowGreen)
             };
-            var dist = DistanceToBeat * 1000; // mètres en millimètres
-            SetCanvasPositionForMarker(rectMar, dist);
-            SetVerticalCenteredCanvasPosition(rectMar);
-            PreTryMarker.Children.Add(rectMar);
+            var beatDistance = DistanceToBeat * 1000; // mètres en millimètres
+            SetCanvasPositionForMarker(beatMarker, beatDistance);
+            SetVerticalCenteredCanvasPosition(beatMarker);
+            PreTryMarker.Children.Add(beatMarker);
           }
 
           if ((Record1Distance > 0) && (RecordMarkerEnabled)) {
-            var rectMark = new Rectangle
+            var recordMarker = new Rectangle
             {
               Width = 10,
               Height = 500,
               Fill = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFFFC000")
             };
-            var dista = Record1Distance * 1000; // mètres en millimètres
-            SetCanvasPositionForMarker(rectMark, dista);
-            SetVerticalCenteredCanvasPosition(rectMark);
-            PreTryMarker.Children.Add(rectMark);
+            var recordDistance = Record1Distance * 1000; // mètres en millimètres
+            SetCanvasPositionForMarker(recordMarker, recordDistance);
+            SetVerticalCenteredCanvasPosition(recordMarker);
+            PreTryMarker.Children.Add(recordMarker);
 
             // add label
             if (!string.IsNullOrWhiteSpace(Record1Label))
             {
-              var hilight = new Rectangle
+              var highlight = new Rectangle
               {
                 Width = 250,
                 Height = 150,
                 Fill = (SolidColorBrush)new BrushConverter().ConvertFrom("#FFFFC000")
               };
               // The label starts at the marker's far edge and extends away from the start edge.
-              SetCanvasPositionForMarkerLabel(rectMark, hilight, dista);
-              SetTopCanvasPosition(hilight);
-              PreTryMarker.Children.Add(hilight);
+              SetCanvasPositionForMarkerLabel(recordMarker, highlight, recordDistance);
+              SetTopCanvasPosition(highlight);
+              PreTryMarker.Children.Add(highlight);
               var record = new TextElement
               {
                 TextTrimming = TextElement.Trimmings.Scale,
@@ -472,7 +472,7 @@ namespace DisplayBoard.UiElements.RulerBoard
                 FontFamily = new FontFamily("Arial"),
                 Foreground = new SolidColorBrush(Colors.Black)
               };
-              SetCanvasPositionForMarkerLabel(rectMark, record, dista);
+              SetCanvasPositionForMarkerLabel(recordMarker, record, recordDistance);
               SetTopCanvasPosition(record);
               PreTryMarker.Children.Add(record);
             }
