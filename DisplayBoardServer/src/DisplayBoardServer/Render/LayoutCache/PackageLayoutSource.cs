@@ -188,9 +188,9 @@ namespace DisplayBoardServer.Render.LayoutCache {
 				var fingerprint = LayoutPackageCrypto.ComputeSha256Base64(Encoding.UTF8.GetBytes(
 					PackagePublicKeyXml));
 
-				var headerBytes = ReadEntryBytes(archive, "package.header.json");
+				var headerBytes = ReadEntryBytes(archive, LayoutPackageConstants.HeaderPath);
 				var header = JsonConvert.DeserializeObject<PackageHeader>(Encoding.UTF8.GetString(headerBytes));
-				if (header == null || header.FormatVersion != 1)
+				if (header == null || header.FormatVersion != LayoutPackageConstants.FormatVersion)
 					throw new InvalidOperationException("Layout package header has an unsupported format version.");
 				if (!string.Equals(header.PublicKeyFingerprint, fingerprint, StringComparison.Ordinal))
 					throw new InvalidOperationException("Layout package was not built for this DisplayBoard public key.");
@@ -211,7 +211,7 @@ namespace DisplayBoardServer.Render.LayoutCache {
 
 				var definition = JsonConvert.DeserializeObject<PackageDefinition>(
 					Encoding.UTF8.GetString(definitionBytes));
-				if (definition == null || definition.FormatVersion != 1)
+				if (definition == null || definition.FormatVersion != LayoutPackageConstants.FormatVersion)
 					throw new InvalidOperationException("Layout package definition has an unsupported format version.");
 				if (!string.Equals(definition.PublicKeyFingerprint, fingerprint, StringComparison.Ordinal))
 					throw new InvalidOperationException("Layout package definition key fingerprint is invalid.");
